@@ -1,0 +1,96 @@
+using LabelHtml.Forms.Plugin.Abstractions;
+using Newtonsoft.Json;
+using System;
+using System.Net.Http;
+using System.Text;
+using Xamarin.Forms;
+using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
+using Xamarin.Forms.Xaml;
+
+namespace Shuttle
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class InfoRouteView : ContentPage
+    {
+        private Tour r { get; set; }
+        private bool downloaded;
+
+        public InfoRouteView(Tour rt)
+        {
+            var lock_ = MyGlobals.mainFileUrl;
+            NavigationPage.SetHasNavigationBar(this, false);
+            InitializeComponent();
+            On<Xamarin.Forms.PlatformConfiguration.iOS>().SetUseSafeArea(true);
+            r = rt;
+            lblTitle.Text = rt.titles.sv;
+            MyGlobals.choosenTitle = rt.titles.sv;
+
+
+            // Example: tourId 12 and guideImage "a.jpg" give mainFileUrl + "12/images/a.jpg", so
+            // mainFileUrl must end with a separator.
+            string uri = MyGlobals.mainFileUrl + rt.tourId + "/images/" + rt.guideImage;
+            try
+            {
+                img.Source = uri;
+            }
+            catch (Exception)
+            {
+            }
+            lblPlats.Text = rt.guideArea;
+            // lblDesc is an HtmlLabel, so the markup in htmlContent is rendered as formatted text.
+            lblDesc.Text = rt.htmlContent.sv;
+            downloaded = false;
+        }
+
+        /// <summary>
+        /// Fetches the full tour, reports the start, then opens the map; each step waits for the
+        /// one before.
+        /// </summary>
+        async void btnLiveClicked(object sender, EventArgs e)
+        {
+            MyGlobals.live = true;
+            string url = "";
+            url = "https://tours-api.example/tour/" + r.tourId;
+            HttpClient client = new HttpClient();
+            string myresult = (await client.GetStringAsync(url)).ToString();
+            TourResponse response = JsonConvert.DeserializeObject<TourResponse>(myresult);
+            // The fetched route reaches the map through MyGlobals.choosenRoute, since MapPage
+            // takes no arguments.
+            MyGlobals.choosenRoute = response;
+            Button bt = (Button)sender;
+            bt.IsEnabled = false;
+            // notificera att tur har startat
+            string urlRequest = "https://tours-api.example/stats/tour/" + r.tourId;
+            HttpClient request = new HttpClient();
+            var json = JsonConvert.SerializeObject("{}");
+            var content = new StringContent(json, Encoding.UTF8, "application/json");
+            await request.PostAsync(urlRequest, null);
+            await Navigation.PushModalAsync(new MapPage());
+            // Re-enabled only after the map page has been pushed.
+            bt.IsEnabled = true;
+        }
+
+        private void btnDownloadClicked(object sender, EventArgs e)
+        {
+        }
+
+        public void downloadFinished()
+        {
+        }
+
+        public void unzipped()
+        {
+            lblDownloading.Text = "Startar";
+        }
+
+        public void updateLabel(string v)
+        {
+            lblDownloading.Text = "Hämtar:" + v;
+        }
+
+        private void Handle_Clicked(object sender, EventArgs e)
+        {
+            Navigation.PopModalAsync();
+        }
+    }
+}
