@@ -9,7 +9,6 @@ using Newtonsoft.Json;
 using Plugin.DeviceOrientation;
 using Xamarin.Essentials;
 using Plugin.Compass;
-using XamJam.Screen;
 
 namespace Shuttle
 {

@@ -2,13 +2,6 @@ using Octane.Xamarin.Forms.VideoPlayer;
 using Plugin.Compass;
 using Plugin.SimpleAudioPlayer;
 using Plugin.XamJam.Screen;
-using Shuttle.AudioPlayer;
-using Shuttle.Gestures;
-using Shuttle.Models;
-using Shuttle.Models.CustomMap;
-using Shuttle.Services;
-using Shuttle.Ui;
-using Shuttle.Utils;
 using System.Collections.Generic;
 using Xamarin.Essentials;
 using Xamarin.Forms;
@@ -20,10 +13,28 @@ namespace Shuttle
     [Xamarin.Forms.Xaml.XamlFilePath("MapPage.xaml")]
     public partial class MapPage : ContentPage
     {
-        public MapPage()
-        {
-            InitializeComponent();
-        }
+        private Xamarin.Forms.GoogleMaps.Map MyMap;
+        private Label lbl;
+        private StackLayout stListaCont;
+        private ScrollView stLista;
+        private Grid naviPage;
+        private Image pilen;
+        private Label lblPilen;
+        private Button btn_mapType;
+        private Button btn_navi;
+        private Grid numpadPage;
+        private Label lblNums;
+        private Button playBtn;
+        private Label lblTitl;
+        private Image mMeny;
+        private Button btnKarta;
+        private Grid grBtn;
+        private Button btnMenu;
+        private Button btnLista;
+        private Grid SecondMenu;
+        private Button btnNumPad;
+        private Button btnGps;
+        private Button btnQr;
 
         /// <summary>
         /// Builds the whole page in code. Every root child shares one grid cell, so later children
