@@ -51,7 +51,7 @@ namespace Shuttle
         {
             MyGlobals.live = true;
             string url = "";
-            url = "https://tours-api.example/tour/" + r.tourId;
+            url = MyGlobals.serverUrl("https://tours-api.example/tour/") + r.tourId;
             HttpClient client = new HttpClient();
             string myresult = (await client.GetStringAsync(url)).ToString();
             TourResponse response = JsonConvert.DeserializeObject<TourResponse>(myresult);
@@ -61,7 +61,7 @@ namespace Shuttle
             Button bt = (Button)sender;
             bt.IsEnabled = false;
             // notificera att tur har startat
-            string urlRequest = "https://tours-api.example/stats/tour/" + r.tourId;
+            string urlRequest = MyGlobals.serverUrl("https://tours-api.example/stats/tour/") + r.tourId;
             HttpClient request = new HttpClient();
             var json = JsonConvert.SerializeObject("{}");
             var content = new StringContent(json, Encoding.UTF8, "application/json");

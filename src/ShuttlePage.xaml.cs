@@ -42,8 +42,8 @@ namespace Shuttle {
 
             mainW = this;
             
-            MyGlobals.mainFileUrl = "https://media.example/shuttle/";      // Base url for audio and exhibition files
-            routesUrl = "https://routes-api.example/allroutes";           // base url for downloading routes from server
+            MyGlobals.mainFileUrl = MyGlobals.serverUrl("https://media.example/shuttle/");      // Base url for audio and exhibition files
+            routesUrl = MyGlobals.serverUrl("https://routes-api.example/allroutes");           // base url for downloading routes from server
 
             MyGlobals.live = false;
 
