@@ -200,13 +200,6 @@ namespace Shuttle
         {
             if (id == -1)
             {
-                // This end check runs against counter before nOrder is assigned.
-                if (counter >= routePoints.Count - 1)
-                {
-                    MyMap.Polylines.Clear();
-                    routeFinished();
-                    return;
-                }
                 isSearching = true;
                 // The route jumps to nOrder instead of the next index. Every point before it is
                 // then repainted as visited.

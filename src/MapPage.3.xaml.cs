@@ -264,7 +264,7 @@ namespace Shuttle
             zeroButton.Clicked += NpNum_Clicked;
             numpadPage.Children.Add(zeroButton, 1, 4);
 
-            playBtn = new Button { Text = "▶", Style = greenButton };
+            playBtn = new Button { Text = "▶", Style = greenButton, IsVisible = false };
             playBtn.Clicked += NpPlay_Clicked;
             numpadPage.Children.Add(playBtn, 2, 4);
             root.Children.Add(numpadPage);
