@@ -1,7 +1,6 @@
 // Stand-in phone: boots the device stand-ins and Xamarin.Forms on a main thread, hosts the app,
 // prints the top page as text and carries out a person's commands (see ../../README.md).
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
@@ -59,7 +58,7 @@ namespace Phone
 			{
 				App = create();
 				App.ModalPushed += (s, e) => { Hide(Below(e.Modal)); Show(e.Modal); };
-				App.ModalPopped += (s, e) => { e.Modal.SendDisappearing(); Show(Top); };
+				App.ModalPopped += (s, e) => { Hide(e.Modal); Show(Top); };
 				App.SendStart();
 				Show(App.MainPage);
 			});
@@ -153,14 +152,11 @@ namespace Phone
 					imageButton.SendClicked();
 					return;
 				}
-				for (Element e = view; e is View v; e = e.Parent)
+				View target = TapTarget(view);
+				if (target != null)
 				{
-					var tap = v.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault();
-					if (tap != null)
-					{
-						tap.SendTapped(v);
-						return;
-					}
+					target.GestureRecognizers.OfType<TapGestureRecognizer>().First().SendTapped(target);
+					return;
 				}
 			}
 			// A map's pins lie under every view drawn over the map.
@@ -209,15 +205,16 @@ namespace Phone
 			return true;
 		}
 
-		static bool Tappable(View view)
+		// The view itself or the nearest view around it with a tap gesture, else null.
+		static View TapTarget(View view)
 		{
-			if (view is Button || view is ImageButton || view is GoogleMap)
-				return true;
 			for (Element e = view; e is View v; e = e.Parent)
 				if (v.GestureRecognizers.OfType<TapGestureRecognizer>().Any())
-					return true;
-			return false;
+					return v;
+			return null;
 		}
+
+		static bool Tappable(View view) => view is Button || view is ImageButton || view is GoogleMap || TapTarget(view) != null;
 
 		static string File(ImageSource source)
 		{

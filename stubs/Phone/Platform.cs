@@ -40,15 +40,13 @@ namespace Phone
 		public void OpenUriAction(Uri uri) { }
 		public void QuitApplication() { }
 
-		public double GetNamedSize(NamedSize size, Type targetElementType, bool useOldSizes)
+		static readonly Dictionary<NamedSize, double> sizes = new Dictionary<NamedSize, double>
 		{
-			var sizes = new Dictionary<NamedSize, double>
-			{
-				{ NamedSize.Micro, 10 }, { NamedSize.Small, 12 }, { NamedSize.Medium, 16 }, { NamedSize.Large, 20 },
-				{ NamedSize.Body, 16 }, { NamedSize.Header, 24 }, { NamedSize.Title, 22 }, { NamedSize.Subtitle, 18 }, { NamedSize.Caption, 12 }
-			};
-			return sizes.TryGetValue(size, out double value) ? value : 14;
-		}
+			{ NamedSize.Micro, 10 }, { NamedSize.Small, 12 }, { NamedSize.Medium, 16 }, { NamedSize.Large, 20 },
+			{ NamedSize.Body, 16 }, { NamedSize.Header, 24 }, { NamedSize.Title, 22 }, { NamedSize.Subtitle, 18 }, { NamedSize.Caption, 12 }
+		};
+
+		public double GetNamedSize(NamedSize size, Type targetElementType, bool useOldSizes) => sizes.TryGetValue(size, out double value) ? value : 14;
 
 		class PhoneTicker : Ticker
 		{
