@@ -32,7 +32,7 @@ namespace Shuttle
             string uri = MyGlobals.mainFileUrl + rt.tourId + "/images/" + rt.guideImage;
             try
             {
-                img.Source = uri;
+                        img.Source = uri;
             }
             catch (Exception)
             {
@@ -45,29 +45,35 @@ namespace Shuttle
 
         /// <summary>
         /// Fetches the full tour, reports the start, then opens the map; each step waits for the
-        /// one before.
+        /// one before. A failed fetch or report leaves the tour page as it was.
         /// </summary>
         async void btnLiveClicked(object sender, EventArgs e)
         {
-            MyGlobals.live = true;
-            string url = "";
-            url = MyGlobals.serverUrl("https://tours-api.example/tour/") + r.tourId;
-            HttpClient client = new HttpClient();
-            string myresult = (await client.GetStringAsync(url)).ToString();
-            TourResponse response = JsonConvert.DeserializeObject<TourResponse>(myresult);
-            // The fetched route reaches the map through MyGlobals.choosenRoute, since MapPage
-            // takes no arguments.
-            MyGlobals.choosenRoute = response;
             Button bt = (Button)sender;
             bt.IsEnabled = false;
-            // notificera att tur har startat
-            string urlRequest = MyGlobals.serverUrl("https://tours-api.example/stats/tour/") + r.tourId;
-            HttpClient request = new HttpClient();
-            var json = JsonConvert.SerializeObject("{}");
-            var content = new StringContent(json, Encoding.UTF8, "application/json");
-            await request.PostAsync(urlRequest, null);
-            await Navigation.PushModalAsync(new MapPage());
-            // Re-enabled only after the map page has been pushed.
+            try
+            {
+                MyGlobals.live = true;
+                string url = "";
+                url = MyGlobals.serverUrl("https://tours-api.example/tour/") + r.tourId;
+                HttpClient client = new HttpClient();
+                string myresult = (await client.GetStringAsync(url)).ToString();
+                TourResponse response = JsonConvert.DeserializeObject<TourResponse>(myresult);
+                // The fetched route reaches the map through MyGlobals.choosenRoute, since MapPage
+                // takes no arguments.
+                MyGlobals.choosenRoute = response;
+                // notificera att tur har startat
+                string urlRequest = MyGlobals.serverUrl("https://tours-api.example/stats/tour/") + r.tourId;
+                HttpClient request = new HttpClient();
+                var json = JsonConvert.SerializeObject("{}");
+                var content = new StringContent(json, Encoding.UTF8, "application/json");
+                await request.PostAsync(urlRequest, null);
+                await Navigation.PushModalAsync(new MapPage());
+            }
+            catch (Exception)
+            {
+            }
+            // Re-enabled only after the map page has been pushed, or the start has failed.
             bt.IsEnabled = true;
         }
 

@@ -147,10 +147,12 @@ namespace Shuttle
         private void NpPlay_Clicked(object sender, EventArgs e)
         {
             int found = -1;
+            // A number too long for an int reads as 0, which no keypad point has.
+            int.TryParse(lblNums.Text, out int number);
             // The loop has no break, so if several points share a numpadId, the last one wins.
             for (int index = 0; index < numpadPoints.Count; index++)
             {
-                if (numpadPoints[index].numpadId == Convert.ToInt32(lblNums.Text))
+                if (numpadPoints[index].numpadId == number)
                 {
                     found = index;
                 }

@@ -356,14 +356,20 @@ namespace Shuttle
 		public async void loadSfxSound(string myurl, ISimpleAudioPlayer ip_sfx)
 		{
 			// The download and load run off the UI thread. Loop makes the zone's sound repeat for
-			// as long as the user stays inside.
-			await Task.Run(async () =>
+			// as long as the user stays inside. A failed download leaves the zone without sound.
+			try
 			{
-				HttpClient client = new HttpClient();
-				Stream stream = await client.GetStreamAsync(myurl);
-				ip_sfx.Load(stream);
-				ip_sfx.Loop = true;
-			});
+				await Task.Run(async () =>
+				{
+					HttpClient client = new HttpClient();
+					Stream stream = await client.GetStreamAsync(myurl);
+					ip_sfx.Load(stream);
+					ip_sfx.Loop = true;
+				});
+			}
+			catch (Exception)
+			{
+			}
 		}
 
 
@@ -614,12 +620,11 @@ namespace Shuttle
             }
             else
             {
-				// A type 4 point opens no content page: it is dimmed and the next target is picked
-				// at once, and searching resumes without waiting for a page to close.
+				// A type 4 point opens no content page: it is dimmed and passed at once as a closed
+				// stop's page is, so the next target is picked, or the route ends after the last
+				// point, and searching resumes without waiting for a page to close.
 				poiPins[counter].Icon = BitmapDescriptorFactory.FromBundle("via_ljusgra.png");
-				counter++;
-				newTarget();
-				isSearching = true;
+				comingBackFromPoi(-1);
 			}
 			
 			
@@ -736,11 +741,14 @@ namespace Shuttle
 		public void freeTheFree(int id)
         {
 			// The opened free point is blocked from reopening for 120 seconds after this call.
-			// Then the block is cleared and the pin goes back to grey. The id is the index into
-			// outputedFrees that was passed to PoiPage.
+			// Then the block is cleared, unless another free point has been opened since, and the
+			// pin goes back to grey. The id is the index into outputedFrees that was passed to PoiPage.
 			Device.StartTimer(TimeSpan.FromSeconds(120), () =>
 			{
-				openedFree = null;
+				if (openedFree == outputedFrees[id])
+				{
+					openedFree = null;
+				}
 				outputedFrees[id].freePin.Icon = BitmapDescriptorFactory.FromBundle("b_gra.png");
 
 				// Returning false makes the timer run only once.

@@ -128,8 +128,8 @@ namespace Shuttle
    
    bottomSoundBar.IsVisible = false;
    
-   // With no sounds, snds[0] throws and the catch leaves the sound bar hidden. Any exception
-   // thrown after the first await inside startSound2Async is not caught here.
+   // With no sounds, snds[0] throws and the catch leaves the sound bar hidden. A sound that
+   // fails to load is caught inside startSound2Async, which hides the bar again.
    try
    {
     string vst = sndsUrl + snds[0]._id;
@@ -184,20 +184,28 @@ namespace Shuttle
    
    sndBtnImg.Text = "II";
    sndIsPlaying = true;
+   player = CrossSimpleAudioPlayer.Current;
    // The download and load run off the UI thread, so the page is not blocked while the stream
-   // opens.
-   await Task.Run(async () => { // lambda
-    player = CrossSimpleAudioPlayer.Current;
-    player.PlaybackEnded += soundEnded;
-    var client = new HttpClient();
-    Stream mp3 = await client.GetStreamAsync(sndFile);
-    player.Load(mp3);
-    player.Play();
-    
-    
-   });
+   // opens. A pause or leaving the page during the download keeps the sound from starting.
+   try
+   {
+    await Task.Run(async () => { // lambda
+     var client = new HttpClient();
+     Stream mp3 = await client.GetStreamAsync(sndFile);
+     player.Load(mp3);
+     if (sndIsPlaying)
+     {
+      player.Play();
+     }
+    });
+   }
+   catch (Exception)
+   {
+    bottomSoundBar.IsVisible = false;
+    return;
+   }
    // The timer starts only after Play has been called, so the first tick reads a loaded player.
-   timerRunning = true;
+   timerRunning = sndIsPlaying;
    StartMyTimer();
   }
 
@@ -235,6 +243,11 @@ namespace Shuttle
    while (timerRunning == true)
    {
     await Task.Delay(500);
+    // A pause, a drag or the end during the wait leaves the slider and the time as they are.
+    if (timerRunning == false)
+    {
+     break;
+    }
     // Position as a whole percent of the duration, matching the slider's 0-100 range; 30 s of 120
     // s gives 25.
     double perc = (Math.Round(player.CurrentPosition / player.Duration * 100.0));
@@ -277,6 +290,8 @@ namespace Shuttle
   public void sliderTouchDown(object sender, EventArgs e)
   {
    player.Pause();
+   // The timer stops while the finger drags, so its ticks don't move the slider back.
+   timerRunning = false;
   }
   
   public void sliderTouchUp(object sender, EventArgs e)
@@ -289,7 +304,9 @@ namespace Shuttle
    // Maps the 0-100 slider value back to seconds; 50 on a 200 s track seeks to 100 s.
    double pos = player.Duration * (val / 100.0);
    player.Seek(pos);
-   player.Play();
+   // Plays as the play button does, so the button, the state and the timer follow.
+   sndIsPlaying = false;
+   pauseSndClicked(this, EventArgs.Empty);
   }
 
   public void soundEnded(object sender, EventArgs e)
@@ -312,6 +329,11 @@ namespace Shuttle
   {
    base.OnAppearing();
    CrossDeviceOrientation.Current.LockOrientation(DeviceOrientations.Portrait );
+   // The shared player tells this page of the end of its sound only while the page is shown.
+   if (player != null)
+   {
+    player.PlaybackEnded += soundEnded;
+   }
    
    
   }
@@ -333,6 +355,7 @@ namespace Shuttle
    // player is null when no sound was started, so Stop may throw; the catch absorbs this.
    try
    {
+    player.PlaybackEnded -= soundEnded;
     player.Stop();
    }
    catch (Exception err)

@@ -75,10 +75,15 @@ namespace Shuttle
             // must keep the same order and count as the pins.
             string isi = le[int.Parse((e.Pin.Tag + ""))].htmlContent.sv;
             int max_chars = 110;
-            // Cutting at 110 characters can split an HTML tag or entity, since the text is shown
-            // as HTML.
+            // The text is shown as HTML, so a cut that would split a tag or entity moves back to
+            // its start.
             if (isi.Length > max_chars)
             {
+                int open = Math.Max(isi.LastIndexOf('<', max_chars - 1), isi.LastIndexOf('&', max_chars - 1));
+                if (open > Math.Max(isi.LastIndexOf('>', max_chars - 1), isi.LastIndexOf(';', max_chars - 1)))
+                {
+                    max_chars = open;
+                }
                 isi = isi.Substring(0, max_chars);
                 isi += " ....";
             }

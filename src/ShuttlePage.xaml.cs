@@ -49,8 +49,8 @@ namespace Shuttle {
 
             try {
                 // GetExportedRoutes is async void, so this catch only sees exceptions thrown
-                // before its first await; a download or parse failure comes later and leaves the
-                // loading frame showing.
+                // before its first await; a download or parse failure comes later, is caught there
+                // and leaves the loading frame showing.
                 GetExportedRoutes();
             } catch (Exception e) {
 
@@ -61,15 +61,19 @@ namespace Shuttle {
 
             string str = routesUrl;
 
-            HttpClient c = new HttpClient();
-            var r = await c.GetStringAsync(str);
-            // The server body is wrapped as { 'tours' : <body> } so it fits RootTours; with a body
-            // like [{..},{..}] the string becomes { 'tours' :[{..},{..}]}.
-            string s = "{ 'tours' :";
-            string e = "}";
+            try {
+                HttpClient c = new HttpClient();
+                var r = await c.GetStringAsync(str);
+                // The server body is wrapped as { 'tours' : <body> } so it fits RootTours; with a body
+                // like [{..},{..}] the string becomes { 'tours' :[{..},{..}]}.
+                string s = "{ 'tours' :";
+                string e = "}";
 
-            RootTours list = JsonConvert.DeserializeObject<RootTours>(s + r + e);   // Deserialize the Json data from server into custom RootTours>Tour
-            tours = (List<Tour>)list.tours;
+                RootTours list = JsonConvert.DeserializeObject<RootTours>(s + r + e);   // Deserialize the Json data from server into custom RootTours>Tour
+                tours = (List<Tour>)list.tours;
+            } catch (Exception) {
+                return;
+            }
 
             // Hides the loading frame only after tours has been filled, so the map button has a
             // list to show once the frame is gone.
@@ -258,8 +262,11 @@ namespace Shuttle {
         }
 
         void karta_Clicked(object sender, EventArgs e) {
-            // Passes the whole unsorted tours list; before the download has finished it is null.
-            Navigation.PushModalAsync(new RoutesOnMapView(tours));
+            // Passes the whole unsorted tours list; before the download has finished it is null,
+            // and the button does nothing.
+            if (tours != null) {
+                Navigation.PushModalAsync(new RoutesOnMapView(tours));
+            }
         }
 
         public void updateLabel(string v) {

@@ -30,14 +30,17 @@ namespace Shuttle.Tests
 			WaitFor("Label (tap) \"Öster\"");
 		}
 
-		// Starts the Runda tour and waits for its sound zone to load.
-		public static Harness OnTour(string platform = "Android")
+		// Starts a tour and waits for it to show: by default the Runda tour, until its sound zone has loaded.
+		public static Harness OnTour(string platform = "Android", string tour = "Runda", string loaded = "sound stopped loop")
 		{
 			var harness = new Harness(platform);
-			harness.Do("tap Runda", "tap Starta");
-			harness.WaitFor("sound stopped loop");
+			harness.Do("tap " + tour, "tap Starta");
+			harness.WaitFor(loaded);
 			return harness;
 		}
+
+		// The Ängen tour, whose sounds the server lacks and whose last point is a via point.
+		public static Harness OnAngen() => OnTour(tour: "Ängen", loaded: "== MapPage ==");
 
 		public string Do(params string[] commands)
 		{
@@ -46,15 +49,16 @@ namespace Shuttle.Tests
 			return Phone.Screen();
 		}
 
-		public string WaitFor(string text)
+		// Waits for the text to show, or with shown false to be gone.
+		public string WaitFor(string text, bool shown = true)
 		{
 			for (int i = 0; i < 200; i++)
 			{
 				string screen = Do("wait 0.05");
-				if (screen.Contains(text))
+				if (screen.Contains(text) == shown)
 					return screen;
 			}
-			throw new Xunit.Sdk.XunitException("Not on screen: " + text + "\n" + Phone.Screen());
+			throw new Xunit.Sdk.XunitException((shown ? "Not on screen: " : "Still on screen: ") + text + "\n" + Phone.Screen());
 		}
 	}
 }

@@ -1,3 +1,5 @@
+using System;
+using System.IO;
 using System.Linq;
 using Xunit;
 
@@ -17,6 +19,15 @@ namespace Shuttle.Tests
 			Assert.Contains("Image (tap) \"" + Harness.Media + "images/g.png\"", cards);
 			Assert.Contains("angen/images/g.png", cards);
 			Assert.DoesNotContain("Öster", cards);
+			// With the server out of reach the loading frame stays, and the map button waits for the tours.
+			Environment.SetEnvironmentVariable("SHUTTLE_SERVER", "http://127.0.0.1:1/");
+			var offline = new Phone.Phone(new StringWriter());
+			offline.Start(() => new App());
+			offline.Command("wait 1");
+			offline.Command("tap karta.png");
+			screen = offline.Screen();
+			Assert.Contains("== ShuttlePage ==", screen);
+			Assert.Contains("Hämtar utställningar", screen);
 		}
 
 		[Fact]
@@ -67,6 +78,10 @@ namespace Shuttle.Tests
 			Assert.DoesNotContain("pin \"Z1\"", screen);
 			Assert.Contains("line POLYLINE #FF808080 4 points", screen);
 			Assert.Contains("circle 59.002,18.005 radius 100 m fill #44334433", screen);
+			// A tour the server lacks leaves its page as it was, with Starta enabled again.
+			var oster = new Harness();
+			oster.Do("tap Öster", "tap Starta");
+			Assert.Contains("== InfoRouteView ==", oster.WaitFor("Button (tap) \"Starta\""));
 		}
 
 		[Fact]
@@ -99,6 +114,10 @@ namespace Shuttle.Tests
 			Assert.Contains("line POLYLINE #FF808080 4 points", screen);
 			Assert.Contains("pin \"S1\" icon b1_gra.png", screen);
 			Assert.Contains("pin \"S1\" icon b1_bla.png", phone.Do("wait 20.2"));
+			// A via point as the last point ends the route, as the last stop does.
+			var angen = Harness.OnAngen();
+			angen.Do("gps 59.1 18.0", "tap kryss.png");
+			Assert.Contains("Label \"Finished\"", angen.Do("gps 59.101 18.0"));
 		}
 
 		[Fact]
@@ -127,6 +146,8 @@ namespace Shuttle.Tests
 			screen = phone.Do("gps 59.002 18.01");
 			Assert.Contains("sound paused loop", screen);
 			Assert.Contains("fill #44334433", screen);
+			// A zone whose sound the server lacks still shows, and fills when entered.
+			Assert.Contains("circle 59.1,18.005 radius 50 m fill #99334433", Harness.OnAngen().Do("wait 1", "gps 59.1 18.005"));
 		}
 
 		[Fact]
@@ -196,7 +217,10 @@ namespace Shuttle.Tests
 			phone.WaitFor("sound playing volume 1.00");
 			Assert.Contains("sound paused", phone.Do("tap II"));
 			Assert.Contains("Button (tap) \"||\"", phone.Do("tap ►"));
-			Assert.Contains("sound playing volume 1.00 1.0 / 2.0 s", phone.Do("slide 50"));
+			// Sliding while paused plays from there, and the button and the time follow.
+			screen = phone.Do("tap ||", "slide 50");
+			Assert.Contains("sound playing volume 1.00 1.0 / 2.0 s", screen);
+			Assert.Contains("Button (tap) \"||\"", screen);
 			phone.WaitFor("00:01 / 00:02");
 			screen = phone.WaitFor("00:00 / 00:00");
 			Assert.Contains("Button (tap) \"►\"", screen);
@@ -206,6 +230,10 @@ namespace Shuttle.Tests
 			phone.Do("tap ►");
 			Assert.Contains("sound playing volume 1.00", phone.Phone.Screen());
 			Assert.Contains("sound stopped volume 1.00", phone.Do("tap kryss.png"));
+			// A sound the server lacks leaves the page without its sound bar.
+			var angen = Harness.OnAngen();
+			angen.Do("gps 59.1 18.0");
+			Assert.Contains("Label \"A1\"", angen.WaitFor("MySlider", false));
 		}
 
 		[Fact]
