@@ -1,6 +1,5 @@
 using System;
 using System.Net.Http;
-using System.Runtime.InteropServices;
 using Xamarin.Forms;
 using Xamarin.Forms.GoogleMaps;
 using Plugin.Geolocator;

@@ -10,7 +10,6 @@ using Color = Xamarin.Forms.Color;
 
 namespace Shuttle
 {
-    [Xamarin.Forms.Xaml.XamlFilePath("MapPage.xaml")]
     public partial class MapPage : ContentPage
     {
         private Xamarin.Forms.GoogleMaps.Map MyMap;
