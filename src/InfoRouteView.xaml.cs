@@ -2,7 +2,6 @@ using LabelHtml.Forms.Plugin.Abstractions;
 using Newtonsoft.Json;
 using System;
 using System.Net.Http;
-using System.Text;
 using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
 using Xamarin.Forms.Xaml;
@@ -18,7 +17,6 @@ namespace Shuttle
 
         public InfoRouteView(Tour rt)
         {
-            var lock_ = MyGlobals.mainFileUrl;
             NavigationPage.SetHasNavigationBar(this, false);
             InitializeComponent();
             On<Xamarin.Forms.PlatformConfiguration.iOS>().SetUseSafeArea(true);
@@ -54,10 +52,9 @@ namespace Shuttle
             try
             {
                 MyGlobals.live = true;
-                string url = "";
-                url = MyGlobals.serverUrl("https://tours-api.example/tour/") + r.tourId;
+                string url = MyGlobals.serverUrl("https://tours-api.example/tour/") + r.tourId;
                 HttpClient client = new HttpClient();
-                string myresult = (await client.GetStringAsync(url)).ToString();
+                string myresult = await client.GetStringAsync(url);
                 TourResponse response = JsonConvert.DeserializeObject<TourResponse>(myresult);
                 // The fetched route reaches the map through MyGlobals.choosenRoute, since MapPage
                 // takes no arguments.
@@ -65,8 +62,6 @@ namespace Shuttle
                 // notificera att tur har startat
                 string urlRequest = MyGlobals.serverUrl("https://tours-api.example/stats/tour/") + r.tourId;
                 HttpClient request = new HttpClient();
-                var json = JsonConvert.SerializeObject("{}");
-                var content = new StringContent(json, Encoding.UTF8, "application/json");
                 await request.PostAsync(urlRequest, null);
                 await Navigation.PushModalAsync(new MapPage());
             }

@@ -60,7 +60,7 @@ namespace Shuttle
                     Frame frame = new Frame();
                     // ClassId carries the list index so the shared tap handler can tell which
                     // frame was tapped.
-                    frame.ClassId = index.ToString() ?? "";
+                    frame.ClassId = index.ToString();
                     frame.HasShadow = false;
                     frame.Margin = new Thickness(15d, 7d, 15d, 0d);
                     frame.Padding = new Thickness(10d, 12d, 10d, 12d);
@@ -86,7 +86,7 @@ namespace Shuttle
             for (int index = 0; index < freePoints.Count; index++)
             {
                 Frame frame = new Frame();
-                frame.ClassId = index.ToString() ?? "";
+                frame.ClassId = index.ToString();
                 frame.HasShadow = false;
                 frame.Margin = new Thickness(15d, 7d, 15d, 0d);
                 frame.Padding = new Thickness(10d, 12d, 10d, 12d);

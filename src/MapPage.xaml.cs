@@ -244,35 +244,33 @@ namespace Shuttle
 
 			if (withRoute)
             {
-				List<Place> aPoints = routePoints;
-				poiPins = new Pin[aPoints.Count];
+				poiPins = new Pin[routePoints.Count];
 
 				var polyline2 = new Polyline();
 				polyline2.StrokeColor = Color.Gray;
-				polyline2.StrokeWidth = (float)2;
+				polyline2.StrokeWidth = 2;
 				polyline2.Tag = "POLYLINE";
 
-				for (int p = 0; p < aPoints.Count; p++)
+				for (int p = 0; p < routePoints.Count; p++)
 				{
-					double myOutputedLat = double.Parse(aPoints[p].latitude, System.Globalization.CultureInfo.InvariantCulture);
-					double myOutputedLng = double.Parse(aPoints[p].longitude, System.Globalization.CultureInfo.InvariantCulture);
-					addPin(aPoints[p], new Position(myOutputedLat, myOutputedLng), p);
+					double myOutputedLat = double.Parse(routePoints[p].latitude, System.Globalization.CultureInfo.InvariantCulture);
+					double myOutputedLng = double.Parse(routePoints[p].longitude, System.Globalization.CultureInfo.InvariantCulture);
+					addPin(routePoints[p], new Position(myOutputedLat, myOutputedLng), p);
 					polyline2.Positions.Add(new Position(myOutputedLat, myOutputedLng));
 				}
 
 				// A single point gives no line, so the polyline is only added from two points up.
-				if (aPoints.Count > 1)
+				if (routePoints.Count > 1)
 				{
 					MyMap.Polylines.Add(polyline2);
 				}
 			}
 
-			List<Place> mySfx = sfxPoints;
-			for (int s = 0; s < mySfx.Count; s++)
+			for (int s = 0; s < sfxPoints.Count; s++)
 			{
-				double myOutputedLat = double.Parse(mySfx[s].latitude, System.Globalization.CultureInfo.InvariantCulture);
-				double myOutputedLng = double.Parse(mySfx[s].longitude, System.Globalization.CultureInfo.InvariantCulture);
-				int myOutputedRadius = mySfx[s].radius;
+				double myOutputedLat = double.Parse(sfxPoints[s].latitude, System.Globalization.CultureInfo.InvariantCulture);
+				double myOutputedLng = double.Parse(sfxPoints[s].longitude, System.Globalization.CultureInfo.InvariantCulture);
+				int myOutputedRadius = sfxPoints[s].radius;
 
 
 				Circle circle = new Circle();
@@ -280,7 +278,7 @@ namespace Shuttle
 				circle.Radius = Distance.FromMeters(myOutputedRadius);
 
 				circle.StrokeColor = Color.Gray;
-				circle.StrokeWidth = (float)1;
+				circle.StrokeWidth = 1;
 				circle.Tag = "CIRCLE";
 				MyMap.Circles.Add(circle);
 
@@ -297,7 +295,7 @@ namespace Shuttle
 
 				}
 				OutputedSfx os = new OutputedSfx();
-				os.poi = mySfx[s];
+				os.poi = sfxPoints[s];
 				os.circ = circle;
 				os.snd = player;
 				os.idSfx = s;
@@ -312,22 +310,18 @@ namespace Shuttle
 				outputedSfxes.Add(os);
 
 			}
-			List<Place> fp = freePoints;
-			for (int f = 0; f < fp.Count; f++)
+			for (int f = 0; f < freePoints.Count; f++)
             {
-				double myOutputedLat = double.Parse(fp[f].latitude, System.Globalization.CultureInfo.InvariantCulture);
-				double myOutputedLng = double.Parse(fp[f].longitude, System.Globalization.CultureInfo.InvariantCulture);
+				double myOutputedLat = double.Parse(freePoints[f].latitude, System.Globalization.CultureInfo.InvariantCulture);
+				double myOutputedLng = double.Parse(freePoints[f].longitude, System.Globalization.CultureInfo.InvariantCulture);
 				Pin pin = new Pin
 				{
 					Type = PinType.Place,
-					Label = fp[f].title.sv,
+					Label = freePoints[f].title.sv,
 					Position = new Position(myOutputedLat, myOutputedLng)
 				};
 
-				Xamarin.Forms.GoogleMaps.BitmapDescriptor icon2 = null;
-
-				icon2 = BitmapDescriptorFactory.FromBundle("b_gra.png");
-				pin.Icon = icon2;
+				pin.Icon = BitmapDescriptorFactory.FromBundle("b_gra.png");
 				pin.Anchor = new Point(.5, .5);
 				pin.ZIndex = 1;
 
@@ -335,7 +329,7 @@ namespace Shuttle
 					MyMap.Pins.Add(pin);
 
 				OutputedFree of = new OutputedFree();
-				of.poi = fp[f];
+				of.poi = freePoints[f];
 				of.freePin = pin;
 				outputedFrees.Add(of);
 
@@ -542,19 +536,19 @@ namespace Shuttle
 			MyMap.Polylines.Clear();
 			var beforePoly = new Polyline();
 			beforePoly.StrokeColor = Color.FromHex("#b7b7b7");
-			beforePoly.StrokeWidth = (float)2;
+			beforePoly.StrokeWidth = 2;
 			beforePoly.Tag = "POLYLINEBE";
 
 			var aktivPoly = new Polyline();
 			aktivPoly.StrokeColor = Color.FromHex("#428ae2");
-			aktivPoly.StrokeWidth = (float)2;
+			aktivPoly.StrokeWidth = 2;
 			
 			aktivPoly.Tag = "POLYLINEAC";
 
 
 			var afterPoly = new Polyline();
 			afterPoly.StrokeColor = Color.FromHex("#707070");
-			afterPoly.StrokeWidth = (float)2;
+			afterPoly.StrokeWidth = 2;
 			afterPoly.Tag = "POLYLINEAF";
 
 			for (int c = 0; c < routePoints.Count; c++)
@@ -663,7 +657,7 @@ namespace Shuttle
 				{
 					// Volume rises linearly from 0 at the edge to 1 at the centre. E.g. radius 50
 					// and distance 20 give (50-20)/50 = 0.6.
-					double sfxVol = ((double)aRadius - dist) / (double)aRadius;
+					double sfxVol = ((double)aRadius - dist) / aRadius;
 					if (!isActive)
 					{
 						outputedSfxes[s].snd.Play();
@@ -806,27 +800,24 @@ namespace Shuttle
 				return false;
 			});
 
-			var aPoiX = routePoints[counter];
 			lbl.Text = "Finished";
 			int i = 1;
 
 			var normalPoly = new Polyline();
 			normalPoly.StrokeColor = Color.Gray;
-			normalPoly.StrokeWidth = (float)2;
+			normalPoly.StrokeWidth = 2;
 			normalPoly.Tag = "POLYLINE";
 
 			for (int n = 0; n < routePoints.Count; n++)
             {
 				if (routePoints[n].placeTypeId== 4)
                 {
-					Xamarin.Forms.GoogleMaps.BitmapDescriptor iconP = Xamarin.Forms.GoogleMaps.BitmapDescriptorFactory.FromBundle("via_gra.png");
-					poiPins[n].Icon = iconP;
+					poiPins[n].Icon = BitmapDescriptorFactory.FromBundle("via_gra.png");
 				}
                 else
                 {
-					Xamarin.Forms.GoogleMaps.BitmapDescriptor iconP = Xamarin.Forms.GoogleMaps.BitmapDescriptorFactory.FromBundle("b" + i.ToString() + "_gra.png");
 					poiPins[n].Tag = i.ToString() + "," + n.ToString();
-					poiPins[n].Icon = iconP;
+					poiPins[n].Icon = BitmapDescriptorFactory.FromBundle("b" + i.ToString() + "_gra.png");
 					i++;
 				}
 				double cLat = double.Parse(routePoints[n].latitude, System.Globalization.CultureInfo.InvariantCulture);

@@ -53,12 +53,6 @@ namespace Shuttle
    
 
    this.Images = new ObservableCollection<Img>();
-   List<String> examples = new List<string> {
-    "https://image.shutterstock.com/image-photo/beautiful-abstract-grunge-decorative-navy-260nw-539880832.jpg",
-    "http://localhost:62212/Uploads/back2.png",
-    "http://localhost:62212/Uploads/heart.png",
-   };
-   List<string> exampleImages = new List<String>();
    string tmpUrl;
    // One carousel item is added per image even when not live; those items keep an empty src, so
    // the carousel still shows the same number of pages.
@@ -68,7 +62,6 @@ namespace Shuttle
     if (MyGlobals.live)
     {
      tmpUrl = imgsUrl + imgs[i]._id;
-     exampleImages.Add(tmpUrl);
     }
     Images.Add(
      new Img { src = tmpUrl }
@@ -129,7 +122,7 @@ namespace Shuttle
    bottomSoundBar.IsVisible = false;
    
    // With no sounds, snds[0] throws and the catch leaves the sound bar hidden. A sound that
-   // fails to load is caught inside startSound2Async, which hides the bar again.
+   // fails to load is caught inside startSoundAsync, which hides the bar again.
    try
    {
     string vst = sndsUrl + snds[0]._id;
@@ -137,7 +130,7 @@ namespace Shuttle
     sndSlide.Maximum = 100.0;
     sndSlide.Minimum = 0.0;
     // Not awaited, so the constructor returns before the stream is loaded.
-    startSound2Async(vst);
+    startSoundAsync(vst);
    }
    catch (Exception err)
    {
@@ -176,10 +169,8 @@ namespace Shuttle
   
   
   
-  public async void startSound2Async(string filename)
+  public async void startSoundAsync(string filename)
   {
-   string sndFile = "";
-   sndFile = filename;
    bottomSoundBar.IsVisible = true;
    
    sndBtnImg.Text = "II";
@@ -189,9 +180,9 @@ namespace Shuttle
    // opens. A pause or leaving the page during the download keeps the sound from starting.
    try
    {
-    await Task.Run(async () => { // lambda
+    await Task.Run(async () => {
      var client = new HttpClient();
-     Stream mp3 = await client.GetStreamAsync(sndFile);
+     Stream mp3 = await client.GetStreamAsync(filename);
      player.Load(mp3);
      if (sndIsPlaying)
      {

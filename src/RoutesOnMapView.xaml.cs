@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using System.Reflection;
 using Plugin.DeviceOrientation.Abstractions;
 using Plugin.DeviceOrientation;
 using Xamarin.Forms;
@@ -57,13 +56,7 @@ namespace Shuttle
                 Tag = i
             };
 
-            var a = typeof(MapPage).GetTypeInfo().Assembly;
-
-            if (this.MyMap == null)
-            {
-
-            }
-            else
+            if (MyMap != null)
             {
                 MyMap.Pins.Add(pin);
             }

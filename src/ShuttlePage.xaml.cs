@@ -59,18 +59,16 @@ namespace Shuttle {
 
         public async void GetExportedRoutes() {
 
-            string str = routesUrl;
-
             try {
                 HttpClient c = new HttpClient();
-                var r = await c.GetStringAsync(str);
+                var r = await c.GetStringAsync(routesUrl);
                 // The server body is wrapped as { 'tours' : <body> } so it fits RootTours; with a body
                 // like [{..},{..}] the string becomes { 'tours' :[{..},{..}]}.
                 string s = "{ 'tours' :";
                 string e = "}";
 
                 RootTours list = JsonConvert.DeserializeObject<RootTours>(s + r + e);   // Deserialize the Json data from server into custom RootTours>Tour
-                tours = (List<Tour>)list.tours;
+                tours = list.tours;
             } catch (Exception) {
                 return;
             }
@@ -115,7 +113,7 @@ namespace Shuttle {
                     
                     
                     Frame fOldies = new Frame {
-                        ClassId = i.ToString() ?? "",
+                        ClassId = i.ToString(),
                         BackgroundColor = Color.FromHex("#eeeeee"),
                         Margin = new Thickness(10,0,0,0),
                         WidthRequest = 240,
@@ -185,7 +183,7 @@ namespace Shuttle {
                 }
 
                 Frame f1 = new Frame {
-                    ClassId = i.ToString() ?? "",
+                    ClassId = i.ToString(),
                     HasShadow = false,
                     Margin = new Thickness(0, 7, 0, 0),                    
                     Padding = new Thickness(10, 12, 10, 12),
@@ -236,7 +234,7 @@ namespace Shuttle {
             // create structured data of al META data from API
             
             var list = JsonConvert.DeserializeObject<RootExhibitions>(resp); // Deserialize the Json data from API into custom Root>Exhibition<Exhibitions
-            List<Exhibition> li = (List<Exhibition>)list.routes;
+            List<Exhibition> li = list.routes;
             ListRoutes(li);
         }
 
